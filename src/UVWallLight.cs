@@ -286,6 +286,7 @@ namespace ObbeLio
             {
                 yield return gizmo;
             }
+            yield return new Command_Action { defaultLabel = "ObbeLio_GrowZoneName".Translate(), defaultDesc = "ObbeLio_GrowZoneDesc".Translate(), action = MakeMatchingGrowZone };
         }
     }
 

@@ -141,6 +141,7 @@ while ((line = Console.ReadLine()) != null)
                     Console.WriteLine($"{t.def.defName} at {t.Position} rot {t.Rotation.AsInt} graphic {t.Graphic?.path ?? "none"}"
                         + (switchOn == null ? "" : $" switch {OnOff(switchOn)}") + (powerOn == null ? "" : $" power {OnOff(powerOn)}"));
                 }
+                map.zones.ForEach(z => Console.WriteLine($"growing zone, {z.cells.Count} cells"));
             }
             CompProperties_Glower glow = ThingDef.Named("Lighting_ObbeLio_Glower").GetCompProperties<CompProperties_Glower>();
             CompProperties_Schedule schedule = light.GetCompProperties<CompProperties_Schedule>();
