@@ -55,28 +55,28 @@ namespace ObbeLio
 
         public void ChangeDefs()
         {
-            ThingDef UVWallLight = ThingDef.Named("Lighting_ObbeLio");
-            ThingDef UVWallLightGlower = ThingDef.Named("Lighting_ObbeLio_Glower");
+            ThingDef lightDef = ThingDef.Named("Lighting_ObbeLio");
+            ThingDef glowerDef = ThingDef.Named("Lighting_ObbeLio_Glower");
 
             // Change the consumption
-            UVWallLight.GetCompProperties<CompProperties_Power>().basePowerConsumption = powerCost;
+            lightDef.GetCompProperties<CompProperties_Power>().basePowerConsumption = powerCost;
             // Change light radius
-            UVWallLightGlower.GetCompProperties<CompProperties_Glower>().overlightRadius = glowRad.Value;
+            glowerDef.GetCompProperties<CompProperties_Glower>().overlightRadius = glowRad.Value;
             // Glow radius is twice the overlight radius; e.g. a setting of 5 gives overlight 5 and
             // glow 10.
-            UVWallLightGlower.GetCompProperties<CompProperties_Glower>().glowRadius = glowRad.Value * 2;
+            glowerDef.GetCompProperties<CompProperties_Glower>().glowRadius = glowRad.Value * 2;
 
             // Change steel cost
-            (UVWallLight.costList[0]).count = steelCost;
+            lightDef.costList[0].count = steelCost;
             
             // White mode changes light color.
             if (whiteMode)
             {
-                UVWallLightGlower.GetCompProperties<CompProperties_Glower>().glowColor = new ColorInt(266, 266, 266, 0);
+                glowerDef.GetCompProperties<CompProperties_Glower>().glowColor = new ColorInt(266, 266, 266, 0);
             }
             else
             {
-                UVWallLightGlower.GetCompProperties<CompProperties_Glower>().glowColor = new ColorInt(266, 0, 555, 0);
+                glowerDef.GetCompProperties<CompProperties_Glower>().glowColor = new ColorInt(266, 0, 555, 0);
             }
             
             // Disable sleeping
@@ -84,13 +84,13 @@ namespace ObbeLio
             {
                 // Start 0 and end 1 cover the whole day, so the schedule never turns the light
                 // off; otherwise it runs between 0.25 and 0.8 of the day.
-                UVWallLight.GetCompProperties<CompProperties_Schedule>().startTime = 0f;
-                UVWallLight.GetCompProperties<CompProperties_Schedule>().endTime = 1f;
+                lightDef.GetCompProperties<CompProperties_Schedule>().startTime = 0f;
+                lightDef.GetCompProperties<CompProperties_Schedule>().endTime = 1f;
             }
             else
             {
-                UVWallLight.GetCompProperties<CompProperties_Schedule>().startTime = 0.25f;
-                UVWallLight.GetCompProperties<CompProperties_Schedule>().endTime = 0.8f;
+                lightDef.GetCompProperties<CompProperties_Schedule>().startTime = 0.25f;
+                lightDef.GetCompProperties<CompProperties_Schedule>().endTime = 0.8f;
             }
         }
 
