@@ -155,11 +155,11 @@ namespace ObbeLio
                 }
                 // The wall check comes first: if the wall is gone the light is deconstructed with
                 // the wall message, even when the front cell is also blocked.
-                if (!GenGrid.Impassable(pos, Map))
+                if (!pos.Impassable(Map))
                 {
                     WallDestroyed();
                 }
-                else if (GenGrid.Impassable(glowPos, Map))
+                else if (glowPos.Impassable(Map))
                 {
                     LightSmashed();
                 }
