@@ -58,12 +58,11 @@ namespace ObbeLio
         }
         public override AcceptanceReport AllowsPlacing(BuildableDef checkingDef, IntVec3 loc, Rot4 rot, Map map, Thing thingToIgnore = null, Thing thing = null)
         {
-            IntVec3 pos = loc;
             // The cell the rotation points to, where the glower will spawn.
             IntVec3 glowPos = loc + rot.FacingCell;
             bool noWall = false;
             bool glowFree = true;
-            if (!pos.Impassable(map))
+            if (!loc.Impassable(map))
             {
                 noWall = true;
             }
