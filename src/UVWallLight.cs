@@ -104,7 +104,7 @@ namespace ObbeLio
             HugsLibController.Instance.DistributedTicker.RegisterTickability(CustomTick, 30, this);
             // Repeats every 250 ticks with this building as owner, so the schedule comp keeps
             // re-evaluating its allowed window.
-            HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(CustomTickRare, 250, this, true);
+            HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(CustomTickRare, GenTicks.TickRareInterval, this, true);
         }
         public override void DeSpawn(DestroyMode mode)
         {

@@ -319,6 +319,11 @@ namespace Verse
         public static bool InPlayScene;
     }
 
+    public static class GenTicks
+    {
+        public const int TickRareInterval = 250;
+    }
+
     public static class Translator
     {
         public static Dictionary<string, string> keyed = new Dictionary<string, string>();
