@@ -32,7 +32,7 @@ namespace ObbeLio
         /// makes one.
         /// </summary>
         Thing glower = null;
-        private UVWallLightGlower wlG = null;
+        private UVWallLightGlower wallLightGlower = null;
         private Thing onMote = null;
         public Map placedMap = null;
         private IntVec3 pos;
@@ -93,11 +93,11 @@ namespace ObbeLio
             }
             else
             {
-                // After a load, glower already holds the saved reference, but wlG is not saved, so
-                // it is re-cast here.
-                if (wlG == null)
+                // After a load, glower already holds the saved reference, but wallLightGlower is not
+                // saved, so it is re-cast here.
+                if (wallLightGlower == null)
                 {
-                    wlG = (UVWallLightGlower)glower;
+                    wallLightGlower = (UVWallLightGlower)glower;
                 }
             }
             // Power and wall checks run every 30 ticks rather than every tick.
@@ -141,7 +141,7 @@ namespace ObbeLio
                 {
                     if (!powered)
                     {
-                        wlG.ToggleGlower(true);
+                        wallLightGlower.ToggleGlower(true);
                         powered = true;
                     }
                 }
@@ -149,7 +149,7 @@ namespace ObbeLio
                 {
                     if (powered)
                     {
-                        wlG.ToggleGlower(false);
+                        wallLightGlower.ToggleGlower(false);
                         powered = false;
                     }
                 }
@@ -174,9 +174,9 @@ namespace ObbeLio
             {
                 glower = ThingMaker.MakeThing(ThingDef.Named(defStr));
                 GenSpawn.Spawn(glower, glowPos, Map);
-                wlG = (UVWallLightGlower)glower;
+                wallLightGlower = (UVWallLightGlower)glower;
                 // Starts in the current power state instead of waiting for the next poll.
-                wlG.ToggleGlower(powered);
+                wallLightGlower.ToggleGlower(powered);
             }
         }
 
@@ -187,7 +187,7 @@ namespace ObbeLio
                 glower.DeSpawn();
             }
             glower = null;
-            wlG = null;
+            wallLightGlower = null;
         }
 
         private void LightSmashed()
